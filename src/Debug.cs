@@ -40,4 +40,9 @@ public static class Debug
         if (isDebugBuild) UnityEngine.Debug.LogWarning(message.ToString(), context);
     }
 
+    public static void DrawRay(Vector3 start, Vector3 dir)
+    {
+        if (isDebugBuild) UnityEngine.Debug.DrawRay(start, dir);
+    }
+
 }
