@@ -54,7 +54,7 @@ namespace UnityEngine
         /// <summary>Drops every object, scene, prefab and input, and resets time, for a new run.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects) go.destroyed = true;
+            foreach (GameObject go in objects) MarkDestroyed(go);
             objects.Clear();
             destroyQueue.Clear();
             scenes.Clear();
@@ -123,11 +123,17 @@ namespace UnityEngine
         {
             foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
             go.transform.parent = null;
-            go.destroyed = true;
+            MarkDestroyed(go);
             objects.Remove(go);
         }
 
-        internal static IEnumerable<GameObject> Active()
+        static void MarkDestroyed(GameObject go)
+        {
+            go.destroyed = true;
+            foreach (Component c in go.components) c.destroyed = true;
+        }
+
+        public static IEnumerable<GameObject> Active()
         {
             return objects.Where(go => go.activeInHierarchy).ToArray();
         }

@@ -63,7 +63,7 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
         public bool Contains(Vector2 p) { return p.x >= x && p.x < x + width && p.y >= y && p.y < y + height; }
-        public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0:0} {1:0} {2:0} {3:0}]", x, y, width, height); }
+        public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0:0.##} {1:0.##} {2:0.##} {3:0.##}]", x, y, width, height); }
     }
 
     public struct LayerMask
