@@ -33,8 +33,7 @@ namespace UnityEngine
         /// <summary>Takes the size from a PNG's header; false for anything else.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (!PngSize(data, out width, out height)) return false;
-            return true;
+            return PngSize(data, out width, out height);
         }
 
         internal static bool PngSize(byte[] data, out int width, out int height)

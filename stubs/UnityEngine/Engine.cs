@@ -67,7 +67,6 @@ namespace UnityEngine
             Time.timeScale = 1;
             Input.EndFrame();
             Input.held.Clear();
-            GUI.skin = new GUISkin();
         }
 
         public static void Step(int frames = 1)
@@ -115,7 +114,7 @@ namespace UnityEngine
                     if (go.transform.parent == null && !go.keepOnLoad) DestroyNow(go);
                 }
                 Open(level);
-                Broadcast("OnLevelWasLoaded", Application.loadedLevel);
+                SendToAll("OnLevelWasLoaded", Application.loadedLevel);
             }
         }
 
@@ -157,13 +156,19 @@ namespace UnityEngine
             }
         }
 
-        internal static void Broadcast(string message, params object[] args)
+        /// <summary>A frame message: to the enabled, started behaviours of active objects.</summary>
+        static void Broadcast(string message)
         {
             foreach (MonoBehaviour b in Behaviours())
             {
-                if (b.enabled && b.started && b.gameObject.activeInHierarchy) Invoke(b, message, args);
-                else if (message == "OnLevelWasLoaded" || message == "OnApplicationQuit") Invoke(b, message, args);
+                if (b.enabled && b.started && b.gameObject.activeInHierarchy) Invoke(b, message);
             }
+        }
+
+        /// <summary>An event (a scene loaded, the application quitting): to every behaviour of active objects.</summary>
+        internal static void SendToAll(string message, params object[] args)
+        {
+            foreach (MonoBehaviour b in Behaviours()) Invoke(b, message, args);
         }
 
         static void Send(GameObject go, string message, Collider2D other)

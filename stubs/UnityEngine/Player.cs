@@ -98,7 +98,7 @@ namespace UnityEngine
         /// <summary>Sends OnApplicationQuit to every object; then the run ends.</summary>
         public static void Quit()
         {
-            Engine.Broadcast("OnApplicationQuit");
+            Engine.SendToAll("OnApplicationQuit");
             Engine.HasQuit = true;
         }
     }
