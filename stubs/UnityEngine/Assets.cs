@@ -1,5 +1,5 @@
 // Stand-in for Unity's assets and Resources (not Unity itself): files in the Resources folder beside
-// the program (.json and .txt as TextAssets, .wav as AudioClips, PNG sheets cut into square
+// the program (.json as TextAssets, .wav as AudioClips, PNG sheets cut into square
 // sprites of their height) and the prefabs the host registers.
 using System;
 using System.IO;
@@ -19,7 +19,6 @@ namespace UnityEngine
     public class Texture : Object
     {
         public int width;
-        public int height;
     }
 
     public class Texture2D : Texture
@@ -27,13 +26,12 @@ namespace UnityEngine
         public Texture2D(int width, int height)
         {
             this.width = width;
-            this.height = height;
         }
 
         /// <summary>Takes the size from a PNG's header; false for anything else.</summary>
         public bool LoadImage(byte[] data)
         {
-            return PngSize(data, out width, out height);
+            return PngSize(data, out width, out int height);
         }
 
         internal static bool PngSize(byte[] data, out int width, out int height)
@@ -53,9 +51,9 @@ namespace UnityEngine
         public GUIStyle button = new GUIStyle();
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { MiddleLeft, MiddleCenter }
 
     public class GUIStyle
     {
@@ -102,10 +100,7 @@ namespace UnityEngine
         {
             if (Engine.prefabs.TryGetValue(path, out GameObject prefab)) return prefab;
             string file = Path.Combine(Folder, path);
-            foreach (string extension in new[] { ".json", ".txt" })
-            {
-                if (File.Exists(file + extension)) return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file + extension) };
-            }
+            if (File.Exists(file + ".json")) return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file + ".json") };
             if (File.Exists(file + ".wav")) return new AudioClip { name = Path.GetFileName(path) };
             return null;
         }

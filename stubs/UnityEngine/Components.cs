@@ -37,7 +37,6 @@ namespace UnityEngine
     {
         public float fraction;
         public Vector2 point;
-        public Collider2D collider;
     }
 
     public static class Physics2D
@@ -60,7 +59,7 @@ namespace UnityEngine
                     if (near < bestDistance)
                     {
                         bestDistance = near;
-                        best = new RaycastHit2D { fraction = near / distance, point = origin + direction * near, collider = box };
+                        best = new RaycastHit2D { fraction = near / distance, point = origin + direction * near };
                     }
                 }
             }

@@ -26,7 +26,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
         public override bool Equals(object other) { return other is Object o ? this == o : base.Equals(other); }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name; }
 
         /// <summary>Clones a prefab: its components with their fields, then Awake on the clone.</summary>
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
@@ -56,14 +55,13 @@ namespace UnityEngine
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object o)
         {
-            GameObject go = o is Component c ? c.gameObject : o as GameObject;
+            GameObject go = o as GameObject;
             if (go != null) Engine.destroyQueue.Add(go);
         }
 
         public static void DontDestroyOnLoad(Object o)
         {
-            GameObject go = o is Component c ? c.gameObject : (GameObject)o;
-            go.keepOnLoad = true;
+            ((GameObject)o).keepOnLoad = true;
         }
     }
 
@@ -175,11 +173,8 @@ namespace UnityEngine
 
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public Transform transform { get { return gameObject.transform; } }
-        public string tag { get { return gameObject.tag; } }
-        public Camera camera { get { return gameObject.camera; } }
         public Renderer renderer { get { return gameObject.renderer; } }
         public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
-        public T[] GetComponentsInChildren<T>() where T : class { return gameObject.GetComponentsInChildren<T>(); }
         public bool CompareTag(string value) { return gameObject.CompareTag(value); }
 
         internal void AwakeOnce()
@@ -218,7 +213,6 @@ namespace UnityEngine
         public Vector3 position
         {
             get { return parent == null ? localPosition : parent.position + localPosition; }
-            set { localPosition = parent == null ? value : value - parent.position; }
         }
 
         public void Translate(Vector3 translation) { localPosition = localPosition + translation; }

@@ -7,9 +7,9 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, A, B, D, M, S, W, Space, Return, Escape, UpArrow, DownArrow, LeftArrow, RightArrow, LeftShift, RightShift }
+    public enum KeyCode { A, B, D, M, S, W, Space, Return, Escape, UpArrow, DownArrow, LeftArrow, RightArrow, LeftShift, RightShift }
 
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, LinuxPlayer }
+    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, WindowsEditor }
 
     public static class Input
     {
