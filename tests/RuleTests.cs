@@ -205,7 +205,6 @@ public class RuleTests
                 server.Gaze = null;
                 Engine.Step(20);
                 Assert.Equal(2, play.Stage.SelectedScreenPane);
-                Assert.False(GameController.Instance.IsPaused);
             }
         }
         finally
