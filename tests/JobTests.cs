@@ -156,7 +156,7 @@ public class JobTests
             play.Look(1);
             Assert.Equal(1, play.Level.SelectedPane);
             Assert.True(Play.Find<Camera>("Camera 0").enabled && Play.Find<Camera>("Camera 1").enabled);
-            Assert.NotEmpty(Engine.Active().Where(go => go.name == "Tracking player"));
+            Assert.Contains(Engine.Active(), go => go.name == "Tracking player");
             Assert.All(Engine.Active().Where(go => go.name == "Tracking player"), copy => Assert.Equal("Pane 1", copy.transform.parent.name));
             Assert.Equal("player-idle_5", play.Player.GetComponent<SpriteRenderer>().sprite.name);
             play.Walk(KeyCode.RightArrow, 125);
