@@ -6,7 +6,7 @@ public class PlayerController : MonoBehaviour {
 	const double EdgeDetectionThreshold = 1.99;
 	public const float PlayerWidth = 0.95f; // box size for primary player
 	public const float PlayerHeight = 1.9f;
-	const int MaxFallSpeed = 25;
+	public const int MaxFallSpeed = 25;
 	const int WALK_DELAY = 5;
 	
 	// Public variables
@@ -218,7 +218,7 @@ public class PlayerController : MonoBehaviour {
 	/// Moves n toward target by a*deltaTime without overshooting. With n=0, target=10, a=60,
 	/// dt=0.1, the results are 6, then 12 clamped to 10.
 	/// </summary>
-	private float IncrementTowards (float n, float target, float a) {
+	public static float IncrementTowards (float n, float target, float a) {
 		if (n == target) {
 			return n;
 		}

@@ -7,8 +7,6 @@ using UnityEngine;
 [RequireComponent(typeof(PlayerPhysics))]
 public class SimplePlayerController : MonoBehaviour {
 
-	const int MaxFallSpeed = 25;
-
 	public float Gravity = 40;
 	public float Speed = 10;
 	public float Acceleration = 60;
@@ -48,32 +46,18 @@ public class SimplePlayerController : MonoBehaviour {
 			}
 		}
 
-		currentSpeed = IncrementTowards (currentSpeed, Input.GetAxisRaw("Horizontal") * Speed, Acceleration);
+		currentSpeed = PlayerController.IncrementTowards (currentSpeed, Input.GetAxisRaw("Horizontal") * Speed, Acceleration);
 		AmountToMove.x = currentSpeed;
 		AmountToMove.y -= Gravity * Time.deltaTime;
 
 		// Limit the fall speed
-		if (AmountToMove.y < -MaxFallSpeed)
-			AmountToMove.y = -MaxFallSpeed;
+		if (AmountToMove.y < -PlayerController.MaxFallSpeed)
+			AmountToMove.y = -PlayerController.MaxFallSpeed;
 
 		playerPhysics.Move (AmountToMove * Time.deltaTime);
 
 		// Face the way it walks
 		if (AmountToMove.x < 0 && transform.localScale.x > 0 || AmountToMove.x > 0 && transform.localScale.x < 0)
 			transform.localScale = new Vector3(transform.localScale.x * -1, transform.localScale.y, transform.localScale.z);
-	}
-
-	/// <summary>
-	/// Moves n toward target by a*deltaTime without overshooting.
-	/// </summary>
-	private float IncrementTowards (float n, float target, float a) {
-		if (n == target) {
-			return n;
-		}
-		else {
-			float dir = Mathf.Sign (target - n);
-			n += a * Time.deltaTime * dir;
-			return (dir == Mathf.Sign(target - n))? n : target;
-		}
 	}
 }
