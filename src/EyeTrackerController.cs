@@ -268,6 +268,13 @@ public class EyeTrackerController : MonoBehaviour
             {
                 incomingData += (char)data;       
             }            
+            else
+            {
+                // The server closed the connection: the part line is dropped, and Update falls
+                // back to the mouse.
+                incomingData = string.Empty;
+                throw new EndOfStreamException();
+            }
         }        
         // Only REC lines carry gaze; any other line gives (-1, -1).
         if (incomingData.IndexOf("<REC") != -1)

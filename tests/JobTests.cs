@@ -1,7 +1,10 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using Mode = StageController.GameMode;
@@ -366,6 +369,14 @@ public class JobTests
                 Engine.Press(KeyCode.Escape);
                 Engine.Mouse(100, 100);
                 Assert.Equal(0, play.Level.SelectedPane);
+
+                TcpListener closing = new TcpListener(IPAddress.Any, EyeTrackerServer.Port);
+                closing.Start();
+                tracker.CreateEyeTrackerConnection();
+                closing.AcceptTcpClient().Close();
+                closing.Stop();
+                Assert.True(Task.Run(() => Engine.Step(2)).Wait(5000), "a cleanly closed connection hangs the game");
+                Assert.False(tracker.usingEyeTracker);
             }
         }
         finally
