@@ -100,9 +100,9 @@ public class PlayerPhysics : MonoBehaviour {
 					deltaY = 0;
 				}
 								
-				// Any vertical hit sets the flag, including a ceiling hit while rising.
+				// Any vertical hit sets the flag, including a ceiling hit while rising. The next rays
+				// reach only as far as this shortened move, so a nearer hit shortens it again.
 				Grounded = true;
-				break;
 			}
 			
 		}
@@ -138,7 +138,6 @@ public class PlayerPhysics : MonoBehaviour {
 				}
 				
 				MovementStopped = true;
-				break;
 			}
 		}
 

@@ -85,6 +85,24 @@ public class RuleTests
     }
 
     [Fact]
+    public void PlayerPhysics_StopsAtTheNearestHitOfAnyRayOnUnevenGroundAndWalls()
+    {
+        Engine.Reset();
+        PlayerPhysics body = new GameObject("Body").AddComponent<PlayerPhysics>();
+        body.CollisionMask = 1 << Scenes.CollisionLayer;
+        Engine.Step(1);
+        foreach (Vector2 place in new[] { new Vector2(-0.5f, -2), new Vector2(0.5f, -1.1f), new Vector2(2, -0.5f), new Vector2(1.1f, 0.5f) })
+        {
+            GameObject block = new GameObject("Block");
+            block.layer = Scenes.CollisionLayer;
+            block.AddComponent<BoxCollider2D>().size = new Vector2(0.2f, 1);
+            block.transform.localPosition = place;
+        }
+        Assert.Equal(-0.095f, body.PerformVerticalHitTest(-2), 3);
+        Assert.Equal(0.495f, body.PerformHorizontalHitTest(2), 3);
+    }
+
+    [Fact]
     public void PaneShuffler_MovesEveryPaneMapsBothWaysAndUnshuffles()
     {
         Engine.Reset();
