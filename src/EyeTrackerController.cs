@@ -49,7 +49,7 @@ public class EyeTrackerController : MonoBehaviour
     bool refreshImage;
     public float startTime;
     public float endTime;
-    private float lastUpdateTime = Time.time;
+    private float lastUpdateTime;
     /// <summary>
     /// Held through a WeakReference so this persistent controller does not keep a stage's
     /// controller reachable; returns null until a stage controller has been assigned.
@@ -175,6 +175,7 @@ public class EyeTrackerController : MonoBehaviour
         weightedEyePositionTwoPanes = new Vector2[2];
         InitializeWeightedEyePositions();
         CreateEyeTrackerConnection();
+        lastUpdateTime = Time.time;
     }
 
     // This method averages the incoming eye coordinates for every frame.

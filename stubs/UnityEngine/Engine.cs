@@ -74,6 +74,22 @@ namespace UnityEngine
             for (int i = 0; i < frames && !HasQuit; i++) Frame();
         }
 
+        internal static bool constructing;
+
+        /// <summary>A new component, its constructor run with the time closed to it.</summary>
+        internal static Component Construct(Type type)
+        {
+            constructing = true;
+            try
+            {
+                return (Component)Activator.CreateInstance(type, true);
+            }
+            finally
+            {
+                constructing = false;
+            }
+        }
+
         static void Frame()
         {
             Time.deltaTime = FrameSeconds * Time.timeScale;

@@ -39,7 +39,7 @@ namespace UnityEngine
             foreach (Component c in source.components)
             {
                 if (c is Transform) continue;
-                Component clone = (Component)Activator.CreateInstance(c.GetType(), true);
+                Component clone = Engine.Construct(c.GetType());
                 for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -117,7 +117,7 @@ namespace UnityEngine
             {
                 if (GetComponent(r.type) == null) AddComponent(r.type);
             }
-            Component c = (Component)Activator.CreateInstance(type, true);
+            Component c = Engine.Construct(type);
             c.gameObject = this;
             components.Add(c);
             if (!isPrefab && activeInHierarchy) c.AwakeOnce();

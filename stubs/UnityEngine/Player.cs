@@ -54,7 +54,18 @@ namespace UnityEngine
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
 
-        public static float time { get; internal set; }
+        static float now;
+
+        /// <summary>As in Unity, a component's constructor (its field initializers) may not read it.</summary>
+        public static float time
+        {
+            get
+            {
+                if (Engine.constructing) throw new InvalidOperationException("Time.time is not to be read while a component is constructed");
+                return now;
+            }
+            internal set { now = value; }
+        }
         public static float deltaTime { get; internal set; }
         public static float timeScale = 1;
         public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
