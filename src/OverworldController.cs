@@ -190,6 +190,9 @@ public class OverworldController : MonoBehaviour {
 		// Lets find some mode medal requirements.
 		int medalTT = 0, medalBO = 0, medalPP = 0;
 		GameStageState gss = GameController.Instance.GetStageState(this.activeDoor.target);
+		// Locked stages have only Time Trial, so the next medal below is its own.
+		if (!gss.SpecialModesUnlocked)
+			this.activeMode = 0;
 
 		// Check our 00 mode.
 		if (gss.TimeTrialBestTime <= float.Parse((string)config["goldTT"])) {
@@ -254,7 +257,6 @@ public class OverworldController : MonoBehaviour {
 		// Check if the other modes have been unlocked.
 		if (!GameController.Instance.GetStageState(this.activeDoor.target).SpecialModesUnlocked) {
 			// The other modes haven't been unlocked.
-			this.activeMode = 0;
 			// Locked stages show only Time Trial; the other two icons switch to their locked
 			// frames.
 			currentModeImg = 0;

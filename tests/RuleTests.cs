@@ -187,6 +187,7 @@ public class RuleTests
             Assert.Equal("MedalSpriteSheet_2", Play.Find<SpriteRenderer>("Overlay/TT-Medal").sprite.name);
 
             state.TimeTrialBestTime = 61;
+            overworld.activeMode = 1;
             overworld.ApplyOverlayData();
             Assert.Equal("60 seconds", text("Next-Medal"));
             Assert.Equal("MedalSpriteSheet_1", Play.Find<SpriteRenderer>("Overlay/TT-Medal").sprite.name);
