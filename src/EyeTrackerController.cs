@@ -312,8 +312,9 @@ public class EyeTrackerController : MonoBehaviour
         float widthDifference = (Screen.currentResolution.width - Screen.width) / 2;
         float heightDifference = (Screen.currentResolution.height - Screen.height) / 2;
         
-        eyePosition.x += widthDifference;
-        eyePosition.y += heightDifference;
+        // The gaze is a fraction of the desktop; it becomes a fraction of the window centred on it.
+        eyePosition.x = (eyePosition.x * Screen.currentResolution.width - widthDifference) / Screen.width;
+        eyePosition.y = (eyePosition.y * Screen.currentResolution.height - heightDifference) / Screen.height;
 
         // Clamp into [0, 0.99] so GetPane never indexes past the last pane.
         if (eyePosition.x < 0)

@@ -224,10 +224,18 @@ public class RuleTests
                 server.Gaze = null;
                 Engine.Step(20);
                 Assert.Equal(2, play.Stage.SelectedScreenPane);
+
+                Screen.width = 640;
+                Screen.height = 360;
+                server.Gaze = "0.3 0.3";
+                Engine.Step(20);
+                Assert.Equal(0, play.Stage.SelectedScreenPane);
             }
         }
         finally
         {
+            Screen.width = 1280;
+            Screen.height = 720;
             server.Stop();
         }
     }

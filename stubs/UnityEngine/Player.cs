@@ -81,7 +81,8 @@ namespace UnityEngine
     {
         public static int width = 1280;
         public static int height = 720;
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
+        /// <summary>The desktop's; a window (width, height) may be smaller.</summary>
+        public static Resolution currentResolution = new Resolution { width = 1280, height = 720 };
         public static bool fullScreen = true;
         public static bool showCursor = true;
     }
