@@ -8,6 +8,8 @@ using UnityEngine;
 public class SaveGameController
 {
 		private string fileName;
+		// Set when the file is there but could not be loaded, until Save has copied it aside.
+		private bool keepUnloadedFile;
 
 		public SaveGameController ()
 		{
@@ -20,6 +22,10 @@ public class SaveGameController
 		{
 				string serializedJSON = JsonConvert.SerializeObject (game);
 				Debug.Log ("Saving JSON: " + serializedJSON);
+				if (keepUnloadedFile) {
+						File.Copy (fileName, fileName + ".bak", true);
+						keepUnloadedFile = false;
+				}
 				// Overwrites the whole file on every save.
 				File.WriteAllText (fileName, serializedJSON);
 		}
@@ -34,10 +40,11 @@ public class SaveGameController
 						result = JsonConvert.DeserializeObject<SaveGame> (jsonSaveGame);
 				} catch (Exception ex) {
 						// A missing file is the normal first run, so no error is logged. Any other
-						// failure also starts a fresh game, and the next Save overwrites the old
-						// file.
+						// failure also starts a fresh game, and the next Save first copies the old
+						// file to SaveGame.focalpoint.bak.
 						if (ex.GetType () != typeof(FileNotFoundException)) {
-								Debug.LogError ("Error loading save game file. Starting fresh.");
+								Debug.LogError ("Error loading save game file. Starting fresh. " + ex.Message);
+								keepUnloadedFile = true;
 						}
 				}
 				

@@ -45,12 +45,13 @@ public class RuleTests
 
             File.WriteAllText(play.SaveFile, "{ not json");
             Assert.Empty(controller.Load().StageStates);
-            Assert.Contains("[error] Error loading save game file. Starting fresh.", play.Output);
+            Assert.Matches(@"\[error\] Error loading save game file\. Starting fresh\. \S", play.Output);
 
             SaveGame game = new SaveGame();
             game.StateForStage("Stage2").BlackoutTimeTrialBestTime = 42.5f;
             game.LastActiveDoor = "Stage2";
             controller.Save(game);
+            Assert.Equal("{ not json", File.ReadAllText(play.SaveFile + ".bak"));
             SaveGame loaded = controller.Load();
             Assert.Equal(42.5f, loaded.StageStates["Stage2"].BlackoutTimeTrialBestTime);
             Assert.Equal("Stage2", loaded.LastActiveDoor);
