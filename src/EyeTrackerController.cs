@@ -427,7 +427,7 @@ public class EyeTrackerController : MonoBehaviour
 		if (activeUDPClient)
 		{
 			byte [] buffer = udpClient.Receive(ref groupEP);
-			byte [] image_data = new byte[buffer.Length-2];
+			byte [] image_data = new byte[buffer.Length-8];
 			for (int i = 0; i < (buffer.Length - 8); i++)
 			{
 				image_data[i] = buffer[i+8];
@@ -473,8 +473,10 @@ public class EyeTrackerController : MonoBehaviour
                     }
                     catch
                     {
-                        // Any read or parse failure turns the tracker off for the rest of the
-                        // session, and input falls back to the mouse on the next frame.
+                        // Any read or parse failure closes the connections and turns the tracker
+                        // off until it is connected again, and input falls back to the mouse on the
+                        // next frame.
+                        OnApplicationQuit();
                         usingEyeTracker = false;
                         activeUDPClient = false;
                         Debug.Log("TCP client was forcibly closed");
