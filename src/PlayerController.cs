@@ -71,13 +71,13 @@ public class PlayerController : MonoBehaviour {
 		{
 			return Position.Left;
 		} 
-		else if (leftPos >= (8 * 4)) {
+		else if (leftPos >= PaneCoordinator.PaneWidth) {
 			return Position.Right;
 		} 
 		else if (topPos <= 0) {
 			return Position.Bottom;
 		} 
-		else if (bottomPos >= (6 * 3)) {
+		else if (bottomPos >= PaneCoordinator.PaneHeight) {
 			return Position.Top;
 		} 
 		else {
@@ -234,8 +234,8 @@ public class PlayerController : MonoBehaviour {
 		// i.e. whether the player is in the middle of transitioning
 		Vector2 pos = transform.localPosition;
 		// True when any part of the box lies outside the 0..32 by 0..18 pane.
-		if (pos.x - (PlayerWidth/2) < 0 || pos.x + (PlayerWidth/2) > (8*4)
-			|| pos.y - (PlayerHeight/2) < 0 || pos.y + (PlayerHeight/2) > (6*3)) {
+		if (pos.x - (PlayerWidth/2) < 0 || pos.x + (PlayerWidth/2) > PaneCoordinator.PaneWidth
+			|| pos.y - (PlayerHeight/2) < 0 || pos.y + (PlayerHeight/2) > PaneCoordinator.PaneHeight) {
 			return true;	
 		}
 		else {
@@ -253,16 +253,16 @@ public class PlayerController : MonoBehaviour {
 		// Offsets by one pane size (18 tall, 32 wide). Order: up, down, left, right.
 		Vector2[] result = new Vector2[4];
 		Vector2 posUp = transform.localPosition;
-		posUp.y += 18;
+		posUp.y += PaneCoordinator.PaneHeight;
 		result[0] = posUp;
 		Vector2 posDown = transform.localPosition;
-		posDown.y -= 18;
+		posDown.y -= PaneCoordinator.PaneHeight;
 		result[1] = posDown;
 		Vector2 posLeft = transform.localPosition;
-		posLeft.x -= 32;
+		posLeft.x -= PaneCoordinator.PaneWidth;
 		result[2] = posLeft;
 		Vector2 posRight = transform.localPosition;
-		posRight.x += 32;
+		posRight.x += PaneCoordinator.PaneWidth;
 		result[3] = posRight;
 		
 		return result;
