@@ -18,7 +18,7 @@ public class DoorController : MonoBehaviour {
 		GameObject stageControllerObj = GameObject.Find("Stage Controller");
 		stageController = stageControllerObj.GetComponent<StageController>();
 		
-		spriteRenderer = (SpriteRenderer)renderer.GetComponent<SpriteRenderer>();
+		spriteRenderer = renderer.GetComponent<SpriteRenderer>();
 		doorSprites = Resources.LoadAll <Sprite>("doorSprite");
 
 		audioController = GameObject.Find ("Audio Controller").GetComponent<AudioController> ();
@@ -27,8 +27,7 @@ public class DoorController : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if (gameObject.activeInHierarchy) {
-			DoorController doorController = gameObject.GetComponent<DoorController> ();
-			doorController.checkKeys ();
+			gameObject.GetComponent<DoorController> ().checkKeys ();
 		}
 
 		// The sprite steps one frame per Update between CLOSED and OPEN, so doorSprites needs at
