@@ -20,7 +20,7 @@ public class EyeTrackerController : MonoBehaviour
     /// Step between weighted gaze points along each normalized axis, giving 0, 0.49 and 0.98, so
     /// every point stays below 1.0 and inside its pane.
     /// </summary>
-    const float halfNormailizedScreen = 0.49f;
+    const float halfNormalizedScreen = 0.49f;
     public bool usingEyeTracker;
     public bool activeUDPClient;
     private byte[] buffer = new byte[4096];
@@ -112,9 +112,9 @@ public class EyeTrackerController : MonoBehaviour
                 weightedEyePositionNinePanes[j, i].x = x;
                 weightedEyePositionNinePanes[j, i].y = y;                
                 // Move on to the next y step within this column.
-                y += halfNormailizedScreen;
+                y += halfNormalizedScreen;
             }
-            x += halfNormailizedScreen;
+            x += halfNormalizedScreen;
             y = 0;
         }
 
