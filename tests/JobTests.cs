@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using Mode = StageController.GameMode;
 
-/// <summary>One test a job of ../shared/JOBS.md, through the start's scenes and typed-style input.</summary>
+/// <summary>One test for each thing the game does, through the start's scenes and typed-style input.</summary>
 public class JobTests
 {
     static string Text(string name) { return Play.Find<TextMesh>("Overlay/" + name).text; }

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Mode = StageController.GameMode;
 
-/// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+/// <summary>The rules, branches and error paths that the game's uses rest on.</summary>
 public class RuleTests
 {
     [Fact]
